@@ -228,14 +228,20 @@ namespace com.bratanix
                 fdst = File.Create(dst);
                 create_ok = true;
                 fdst.Write(bdst, 0, bdst.Length);
+                // Close flushes the buffered bytes, so a failed write (a full disk) is caught here.
+                fdst.Close();
                 success = true;
             }
             catch
             {
                 // Only a file this method created is deleted. If Create itself failed, whatever
-                // was already at dst is left alone.
+                // was already at dst is left alone. The handle is closed first, as an open file
+                // cannot be deleted on every system.
                 if (create_ok)
+                {
+                    fdst.Close();
                     File.Delete(dst);
+                }
             }
             finally
             {

@@ -64,6 +64,9 @@ namespace com.bratanix
             Assert.Equal(Reference(CipherMode.CBC), File.ReadAllBytes(Encrypted()));
             Assert.False(parser.ZaltalinHide(Path("missing"), Path("out"), key, iv));
             Assert.False(parser.ZaltalinHide(Path("plain"), Path("no/such/dir"), key, iv));
+            File.CreateSymbolicLink(Path("full"), "/dev/full");
+            Assert.False(parser.ZaltalinHide(Path("plain"), Path("full"), key, iv));
+            Assert.False(File.Exists(Path("full")));
         }
 
         [Fact]
