@@ -164,7 +164,7 @@ namespace com.bratanix
         {
             byte[] bdst = inner_file(true, src, key, iv, mode);
             // Return true on success, false instead
-            return (bdst != null ? create_encrypted_file(dst, bdst) : false);
+            return (bdst != null ? create_output_file(dst, bdst) : false);
         }
         /**
      * File Decrypt method
@@ -184,7 +184,7 @@ namespace com.bratanix
                 return b;
             byte[] bdst = inner_file(false, src, key, iv, mode);
             // Return true on success, false instead
-            return (bdst != null ? create_encrypted_file(dst, bdst) : false);
+            return (bdst != null ? create_output_file(dst, bdst) : false);
         }
         public bool ZaltalinShow(string src, string dst, byte[] key, string ivfile, CipherMode mode = CipherMode.CBC)
         {
@@ -204,7 +204,7 @@ namespace com.bratanix
                     byte[] bdst = inner_file(false, src, key, iv, mode);
                     // Return true on success, false instead
                     if (bdst != null)
-                        return create_encrypted_file(dst, bdst);
+                        return create_output_file(dst, bdst);
                 }
             }
             catch
@@ -217,7 +217,7 @@ namespace com.bratanix
             }
             return b;
         }
-        private static bool create_encrypted_file(String dst, byte[] bdst)
+        private static bool create_output_file(String dst, byte[] bdst)
         {
             FileStream fdst = null;
             bool success = false, create_ok = false;
