@@ -177,11 +177,10 @@ namespace com.bratanix
      */
         public bool ZaltalinShow(string src, string dst, byte[] key, byte[] iv, CipherMode mode = CipherMode.CBC)
         {
-            bool b = false;
             // ZaltalinHide has no such upfront check. There, a bad argument surfaces as a null from
             // inner_file.
             if (String.IsNullOrEmpty(src) || String.IsNullOrEmpty(dst) || key == null || key.Length == 0 || iv == null || iv.Length == 0)
-                return b;
+                return false;
             byte[] bdst = inner_file(false, src, key, iv, mode);
             // Return true on success, false instead
             return (bdst != null ? create_output_file(dst, bdst) : false);
@@ -190,9 +189,8 @@ namespace com.bratanix
         {
             FileStream fs = null;
             byte[] iv = new byte[16];
-            bool b = false;
             if (String.IsNullOrEmpty(src) || String.IsNullOrEmpty(dst) || key == null || key.Length == 0 || String.IsNullOrEmpty(ivfile))
-                return b;
+                return false;
             // Get the IV key info for the decryption from its respective file
             try
             {
@@ -215,7 +213,7 @@ namespace com.bratanix
                 if (fs != null)
                     fs.Close();
             }
-            return b;
+            return false;
         }
         private static bool create_output_file(String dst, byte[] bdst)
         {
